@@ -9,7 +9,7 @@ namespace confc.Tests
     /// Drives each command as Program.Main does. All tests sit in one class, so the ones that set
     /// environment variables never run at the same time.
     /// </summary>
-    public class CommandsTests
+    public class CommandsTests : IDisposable
     {
         private readonly string dir = Directory.CreateTempSubdirectory("confc").FullName;
 
@@ -23,7 +23,9 @@ namespace confc.Tests
             return path;
         }
 
-        private string Read(string name) => File.ReadAllText(Path.Combine(dir, name));
+        private string Read(string name) => File.ReadAllText(Path.Combine(dir, name)).Replace("\r\n", "\n");
+
+        public void Dispose() => Directory.Delete(dir, true);
 
         [Fact]
         public void Transform_FillsEachTemplateBesideIt_EnvironmentBeforeFile_TierBeforePlain()
@@ -76,7 +78,7 @@ namespace confc.Tests
 
             Run("merge", "-s", a + ";" + b, "-t", Path.Combine(dir, "out.env"), "-prefix", "X_");
 
-            Assert.Equal("X_A=1\nX_B=2\nX_C=3\n", Read("out.env").Replace("\r\n", "\n"));
+            Assert.Equal("X_A=1\nX_B=2\nX_C=3\n", Read("out.env"));
         }
 
         [Fact]
@@ -105,7 +107,7 @@ namespace confc.Tests
 
             Run("env", "-t", Path.Combine(dir, "e.env"));
 
-            Assert.Contains("\nCONFC_E_FOO=baz\n", "\n" + Read("e.env").Replace("\r\n", "\n"));
+            Assert.Contains("\nCONFC_E_FOO=baz\n", "\n" + Read("e.env"));
         }
 
         [Fact]
@@ -115,7 +117,7 @@ namespace confc.Tests
 
             Run("json", "-s", source, "-t", Path.Combine(dir, "j.env"), "-prefix", "P_");
 
-            Assert.Equal("P_DB=main\nP_PORT=5432\n", Read("j.env").Replace("\r\n", "\n"));
+            Assert.Equal("P_DB=main\nP_PORT=5432\n", Read("j.env"));
         }
 
         [Fact]
