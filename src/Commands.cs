@@ -113,7 +113,7 @@ namespace confc
             // Repeats the check made by ArgExistingDirectory, because Factory can also be reached
             // without going through PowerArgs.
             if (!Directory.Exists(path))
-                throw new FileNotFoundException("Directory not found".Fmt(path), path);
+                throw new FileNotFoundException("Directory not found {0}".Fmt(path), path);
 
             DotEnv = null;
             if (dotEnv.IsNullOrEmpty()) { 
@@ -152,7 +152,7 @@ namespace confc
                 transformArgs.DotEnvDelimeter,
                 transformArgs.EncodingSource,
                 transformArgs.EncodingTarget,
-                !transformArgs.DotEnvThrowIfNotExists.IsNullOrEmpty() && Regex.IsMatch(transformArgs.DotEnvThrowIfNotExists, "1|true|on"));
+                !transformArgs.DotEnvThrowIfNotExists.IsNullOrEmpty() && Regex.IsMatch(transformArgs.DotEnvThrowIfNotExists, "^(1|true|on)$", RegexOptions.IgnoreCase));
         }
 
         public void Run()
