@@ -43,11 +43,10 @@ namespace confc
 
         private Dictionary<string, string> LoadSettings()
         {
-            var d = new Dictionary<string, string>();
+            var dict = new Dictionary<string, string>();
 
             if (File.Exists(Source))
             {
-                var dict = new Dictionary<string, string>();
                 Logger.DebugFormat("Loading {0}", Source);                
             
                 // Only flat string-to-string objects are expected. A null result is reported below
@@ -83,15 +82,13 @@ namespace confc
                         dict.Add(k, key.Value);
                     }
                 }
-
-                 d = dict;
             }
             else
             {
                 throw new FileNotFoundException("File not found {0}".Fmt(Source), Source);
             }
 
-            return d;
+            return dict;
         }
     }
 }
