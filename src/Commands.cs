@@ -165,11 +165,11 @@ namespace confc
 
             // Searches subdirectories too. Each template is written next to its source file, not
             // into one output folder.
-            var fileInfos = Directory.GetFiles(Path, SearchPattern, SearchOption.AllDirectories);
-            if (fileInfos.Any()) { 
+            var files = Directory.GetFiles(Path, SearchPattern, SearchOption.AllDirectories);
+            if (files.Any()) { 
                 
                 var tf = GetTransformer();
-                foreach (var f in fileInfos)
+                foreach (var f in files)
                 {
                     var src = new FileInfo(f);
                     var content = tf.Transform(src, kv);

@@ -57,11 +57,11 @@ namespace confc
 
                 if (Logger.IsDebugEnabled) Logger.DebugFormat("Loaded: [{0}] with [{1}]", Source, json.Keys.ToList().SerializeAndFormat());
 
-                foreach (var key in json.OrderBy(i => i.Key))
+                foreach (var entry in json.OrderBy(i => i.Key))
                 {
                     // For example, with Tier "app" and the key DB, this produces "appDB". With no
                     // tier, the key stays DB.
-                    var k = Tier + key.Key;
+                    var k = Tier + entry.Key;
                     
                     // Within a single JSON object this only fires if two keys become equal after
                     // prefixing. Force makes the later key (in sorted order) win.
@@ -69,17 +69,17 @@ namespace confc
                     {
                         if (Force)
                         {
-                            dict[k] = key.Value;
+                            dict[k] = entry.Value;
                         }
                         else
                         {
                             throw new Exception("Key [{0}] in [{1}] allready exists as [{2}]"
-                                .Fmt(k, Source, key.Value));
+                                .Fmt(k, Source, entry.Value));
                         }
                     }
                     else 
                     {
-                        dict.Add(k, key.Value);
+                        dict.Add(k, entry.Value);
                     }
                 }
             }
