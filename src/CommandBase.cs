@@ -27,7 +27,7 @@ namespace confc
         {
             Path = path;
             // An empty delimiter falls back to "=", so each written line has the form KEY=VALUE.
-            Delimeter = delimiter.IsNullOrEmpty() ? "=" : delimiter;
+            Delimeter = delimiter.IsNullOrEmpty() ? Defaults.DotEnvDelimeter : delimiter;
             // An empty tier is stored as null. Code that prefixes keys with Tier then adds
             // nothing, because concatenating null gives the bare key.
             Tier = tier.IsNullOrEmpty() ? null : tier;
